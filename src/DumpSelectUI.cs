@@ -116,7 +116,7 @@ namespace MetTune {
         public static readonly object SongTrackTag = new object();
         public static readonly object SongPropertiesTag = new object();
 
-        static string[] SongNames = new string[] { 
+        internal static string[] SongNames = new string[] { 
             "Mother Brain", "Escape", "Norfair", "Kraid", 
             "Item room", "Ridley", "Ending", "Title", 
             "Intro", "Item get", "Brinstar", "Tourian"

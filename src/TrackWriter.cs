@@ -53,7 +53,7 @@ namespace MetTune
             _currentNoteLength = -1;
             System.Collections.IList items;
             if(section is SongLoop)
-                items = ((SongLoop)section).Notes;
+                items = (System.Collections.IList)((SongLoop)section).Notes;
             else
                 items = ((SongTrack)section).Items;
             

@@ -32,6 +32,10 @@ namespace MetTune.Insert
         /// <summary>
         /// Raised for a tag that no rule of its section matches.
         /// </summary>
-        Unrecognized_tag
+        Unrecognized_tag,
+        /// <summary>
+        /// Raised for a section whose type is not known.
+        /// </summary>
+        Section_type_unknown
     }
 }
