@@ -19,7 +19,7 @@ namespace MetTune
 
 		MetroidRom _rom;
 		string _romPath;
-		ToolStripMenuItem _saveItem;
+		ToolStripMenuItem _saveItem, _dumpItem;
 		Panel _songPanel = new Panel { Dock = DockStyle.Fill };
 		internal ComboBox BankBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
 		internal ComboBox SongBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 150 };
@@ -48,7 +48,8 @@ namespace MetTune
 			ToolStripMenuItem file = new ToolStripMenuItem("&File");
 			file.DropDownItems.Add("&Open ROM...", null, delegate { OpenRomClicked(); });
 			_saveItem = (ToolStripMenuItem)file.DropDownItems.Add("&Save ROM", null, delegate { SaveRom(); });
-			_saveItem.Enabled = false;
+			_dumpItem = (ToolStripMenuItem)file.DropDownItems.Add("&Dump...", null, delegate { DumpClicked(); });
+			_saveItem.Enabled = _dumpItem.Enabled = false;
 			menu.Items.Add(file);
 
 			FlowLayoutPanel tools = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
@@ -86,6 +87,12 @@ namespace MetTune
 			}
 		}
 
+		void DumpClicked()
+		{
+			using (DumpForm dialog = new DumpForm(_rom))
+				dialog.ShowDialog(this);
+		}
+
 		internal void OpenRom(string path)
 		{
 			try
@@ -99,7 +106,7 @@ namespace MetTune
 			}
 			_romPath = path;
 			Text = "MetTune - " + Path.GetFileName(path);
-			_saveItem.Enabled = true;
+			_saveItem.Enabled = _dumpItem.Enabled = true;
 			ShowSong();
 		}
 
