@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Text;
 using System.Windows.Forms;
+using MetTune.Insert;
 using Romulus.Nes;
 
 namespace MetTune
@@ -19,7 +21,7 @@ namespace MetTune
 
 		MetroidRom _rom;
 		string _romPath;
-		ToolStripMenuItem _saveItem, _dumpItem;
+		ToolStripMenuItem _saveItem, _dumpItem, _insertItem;
 		Panel _songPanel = new Panel { Dock = DockStyle.Fill };
 		internal ComboBox BankBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
 		internal ComboBox SongBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 150 };
@@ -49,7 +51,8 @@ namespace MetTune
 			file.DropDownItems.Add("&Open ROM...", null, delegate { OpenRomClicked(); });
 			_saveItem = (ToolStripMenuItem)file.DropDownItems.Add("&Save ROM", null, delegate { SaveRom(); });
 			_dumpItem = (ToolStripMenuItem)file.DropDownItems.Add("&Dump...", null, delegate { DumpClicked(); });
-			_saveItem.Enabled = _dumpItem.Enabled = false;
+			_insertItem = (ToolStripMenuItem)file.DropDownItems.Add("&Insert...", null, delegate { InsertClicked(); });
+			_saveItem.Enabled = _dumpItem.Enabled = _insertItem.Enabled = false;
 			menu.Items.Add(file);
 
 			FlowLayoutPanel tools = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
@@ -93,6 +96,52 @@ namespace MetTune
 				dialog.ShowDialog(this);
 		}
 
+		void InsertClicked()
+		{
+			using (OpenFileDialog dialog = new OpenFileDialog { Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*" })
+			{
+				if (dialog.ShowDialog(this) == DialogResult.OK)
+					InsertFile(dialog.FileName);
+			}
+		}
+
+		/// <summary>
+		/// Inserts a music text file into a copy of the image, which becomes the open ROM only when
+		/// the whole insert succeeds.
+		/// </summary>
+		internal void InsertFile(string path)
+		{
+			FileParserResult result;
+			using (StreamReader reader = new StreamReader(path))
+				result = FileParser.ParseFile(reader, FileType.MetroidMusicType);
+			if (result.Errors.Count > 0)
+			{
+				StringBuilder message = new StringBuilder("The file was not inserted:");
+				foreach (FileParseError error in result.Errors)
+				{
+					message.AppendLine();
+					message.Append("Line " + error.Line + ": " + error.ErrorType.ToString().Replace('_', ' '));
+					if (error.Details != null)
+						message.Append(" (" + error.Details + ")");
+				}
+				ShowMessage(message.ToString());
+				return;
+			}
+
+			MetroidRom copy = new MetroidRom((byte[])((byte[])_rom).Clone());
+			try
+			{
+				new BankInserter(copy).Insert(result);
+			}
+			catch (InserterException error)
+			{
+				ShowMessage("The file was not inserted: " + error.Message);
+				return;
+			}
+			_rom = copy;
+			ShowSong();
+		}
+
 		internal void OpenRom(string path)
 		{
 			try
@@ -106,7 +155,7 @@ namespace MetTune
 			}
 			_romPath = path;
 			Text = "MetTune - " + Path.GetFileName(path);
-			_saveItem.Enabled = _dumpItem.Enabled = true;
+			_saveItem.Enabled = _dumpItem.Enabled = _insertItem.Enabled = true;
 			ShowSong();
 		}
 

@@ -24,7 +24,6 @@ namespace MetTune.Tests
 		{
 			using (DumpForm dialog = new DumpForm(new MetroidRom(TestRom.Create())))
 			{
-				dialog.Show();
 				dialog.PresetList.SelectedIndex = 1;
 				Assert.Equal(1, dialog.BankBox.Value);
 				FileParserResult result = Parse(dialog.GetDump());

@@ -308,7 +308,7 @@ namespace MetTune.Insert
 					}
 					else
 					{
-						throw new InvalidTagException("Track", "Repeat", InvalidTagException.TagError.Invalid_value);
+						throw new InvalidTagException("Song", "Repeat", InvalidTagException.TagError.Invalid_value);
 					}
 				}
 			}
