@@ -51,9 +51,10 @@ namespace MetTune
 
 		void PresetChosen()
 		{
-			_selectUI.SetSelection(Preset.DumpSelection);
-			BankBox.Value = Preset.Context.Bank;
-			AllBanksBox.Checked = Preset.AllBanks;
+			DumperPreset preset = Preset;
+			_selectUI.SetSelection(preset.DumpSelection);
+			BankBox.Value = preset.Context.Bank;
+			AllBanksBox.Checked = preset.AllBanks;
 		}
 
 		/// <summary>
@@ -66,10 +67,11 @@ namespace MetTune
 			_selectUI.GetSelection(selection);
 			int first = AllBanksBox.Checked ? 0 : (int)BankBox.Value;
 			int last = AllBanksBox.Checked ? 5 : first;
+			SongContext presetContext = Preset.Context;
 			StringBuilder dump = new StringBuilder();
 			for (int bank = first; bank <= last; bank++)
 			{
-				SongContext context = Preset.Context.Clone();
+				SongContext context = presetContext.Clone();
 				context.Bank = bank;
 				dump.Append(new BankDumper(_rom, context, selection).GetBankDump());
 			}

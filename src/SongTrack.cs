@@ -64,13 +64,13 @@ namespace MetTune
 			SongLoop loop = null;
 			int noteLength = -1;
 			int i = offset;
-			error = SongError.NoError;
+			SongError.ErrorCode fault = SongError.ErrorCode.None;
 
 			while (true)
 			{
 				if (i >= data.Length)
 				{
-					error = new SongError(SongError.ErrorCode.Data_runs_past_end_of_image, i - offset, track.GetLength());
+					fault = SongError.ErrorCode.Data_runs_past_end_of_image;
 					break;
 				}
 				byte b = data[i];
@@ -83,7 +83,7 @@ namespace MetTune
 				{
 					if (loop == null)
 					{
-						error = new SongError(SongError.ErrorCode.Loop_end_outside_a_loop, i - offset, track.GetLength());
+						fault = SongError.ErrorCode.Loop_end_outside_a_loop;
 						break;
 					}
 					loop = null;
@@ -92,7 +92,7 @@ namespace MetTune
 				{
 					if (loop != null)
 					{
-						error = new SongError(SongError.ErrorCode.Loop_inside_a_loop, i - offset, track.GetLength());
+						fault = SongError.ErrorCode.Loop_inside_a_loop;
 						break;
 					}
 					loop = new SongLoop(track);
@@ -105,7 +105,7 @@ namespace MetTune
 				}
 				else if (noteLength < 0)
 				{
-					error = new SongError(SongError.ErrorCode.Note_before_any_length, i - offset, track.GetLength());
+					fault = SongError.ErrorCode.Note_before_any_length;
 					break;
 				}
 				else if (loop == null)
@@ -118,6 +118,7 @@ namespace MetTune
 				}
 				i++;
 			}
+			error = fault == SongError.ErrorCode.None ? SongError.NoError : new SongError(fault, i - offset, track.GetLength());
 			return track;
 		}
 
