@@ -306,7 +306,14 @@ namespace MetTune
 		{
 			if (trackItem.Track == null)
 			{
-				ShowTrackError(trackItem.Name, props.Context.SongIndex);
+				// An address of zero is a voice the song does not have, which is no failure.
+				if (trackItem.Address.Address == 0)
+				{
+					_output.WriteLine("// " + trackItem.Name + " track is not present in song " + props.Context.SongIndex.ToString("X"));
+					AddSectionSpace();
+				}
+				else
+					ShowTrackError(trackItem.Name, props.Context.SongIndex);
 				return;
 			}
 

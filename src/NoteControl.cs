@@ -203,6 +203,7 @@ namespace MetTune
             BackBrush = brushes[iBrush];
             // The border uses the next darker shade, or black when the fill is already the
             // darkest.
+            borderPen.Dispose();
             if(iBrush >= NoteBrushes.Length - 1)
                 borderPen = new Pen(Color.Black);
             else
@@ -263,7 +264,7 @@ namespace MetTune
             if (Note is SongNote)
                 NoteIndex = ((SongNote)Note).PitchIndex;
             else if (Note is RepeatedNote)
-                NoteIndex = ((RepeatedNote)Note).Owner.PitchIndex;
+                TrackUI.Notify_NotePitchChanged(Note);
         }
 
         /// <summary>

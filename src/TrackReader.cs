@@ -96,9 +96,11 @@ namespace MetTune
                 }
                 else if (token.Equals("-"))
                 {
-                    // "-" adds pitch 0x02 at the current length, without the length check that
-                    // note names get.
-                    AddNote(0x02);
+                    // "-" adds pitch 0x02 at the current length, once a length is set.
+                    if (_currentNoteLength < 0)
+                        SetError(ReadTrackError.Note_length_not_specified);
+                    else
+                        AddNote(0x02);
                 }
                 else if (char.IsLetter(token[0]))	// note name
                 {
@@ -175,8 +177,15 @@ namespace MetTune
                     else
                         _currentLoop = null;
                 }
+                else
+                {
+                    SetError(ReadTrackError.Unrecognized_text);
+                }
                 token = GetNextToken();
             }
+            // A loop still open at the end of the text has no closing brace.
+            if (_error == ReadTrackError.None && _currentLoop != null)
+                SetError(ReadTrackError.Unmatched_brace);
         }
 
         private void AddNote(byte pitchValue)

@@ -43,6 +43,7 @@ namespace MetTune.Tests
 				Pick(form, looped);
 				form.PitchBox.Value = 0x2A;
 				Assert.Equal("A3", looped.NoteName);
+				((INoteControl)Notes(form, 0)[5]).UpdateNotePitch();
 				Assert.Equal("A3", Notes(form, 0)[5].NoteName);
 
 				int left = Notes(form, 0)[7].Left, width = Notes(form, 0)[5].Width;

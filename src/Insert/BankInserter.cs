@@ -41,8 +41,8 @@ namespace MetTune.Insert
 		{
 			// This object is one-shot: the section lists keep whatever the first call catalogued.
 			if (this._file != null) throw new InvalidOperationException("Can not call BankInserter more than once.");
-			if (file.Errors.Count != 0) throw new InvalidOperationException("Can not insert file that contains errors.");
 			if (file == null) throw new ArgumentNullException("file");
+			if (file.Errors.Count != 0) throw new InvalidOperationException("Can not insert file that contains errors.");
 
 			this._file = file;
 
@@ -550,6 +550,8 @@ namespace MetTune.Insert
 					}
 				}
 			}
+			// A lone digit left over at the end is not a whole byte.
+			if (hexLeftSide != -1) return null;
 
 			return data;
 		}
