@@ -249,7 +249,7 @@ namespace MetTune
 		{
 			// Every voice of a song reads its note lengths from the same table, at the song's
 			// relative offset past NoteLengthTableAddress.
-			rt.pHRom noteOffset = _bank.ToOffset((rt.pCpu)_context.NoteLengthTableAddress + (int)props.NoteLengthRelativeOffset);
+			rt.pHRom noteOffset = _bank.ToOffset((rt.pCpu)_context.NoteLengthTableAddress + props.NoteLengthRelativeOffset);
 
 			List<trackItem> tracks = new List<trackItem>();
 			if (song.Square1)

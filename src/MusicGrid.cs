@@ -150,7 +150,7 @@ namespace MetTune
         {
             // Four rows of 32 pixels. The client height is set exactly, so scrollbar and border
             // size are taken into account.
-            int desiredHeight = 32 * 4;
+            int desiredHeight = CellHight * MaxRow;
             
             int adjustment = desiredHeight - ClientSize.Height; 
             this.Height += adjustment;

@@ -286,13 +286,11 @@ namespace MetTune.Insert
 				}
 				if (sq1VolumeTableIndex.HasValue)
 				{
-					byte table = sq1VolumeTableIndex.Value;
-					song.Square1VolumeControl = table;
+					song.Square1VolumeControl = sq1VolumeTableIndex.Value;
 				}
 				if (sq2VolumeTableIndex.HasValue)
 				{
-					byte table = sq2VolumeTableIndex.Value;
-					song.Square2VolumeControl = table;
+					song.Square2VolumeControl = sq2VolumeTableIndex.Value;
 				}
 				if (repeat != null)
 				{
@@ -578,8 +576,6 @@ namespace MetTune.Insert
 		{
 			bool tagFound = false;
 			result = 0;
-			string text;
-			bool success;
 
 			for (int i = 0; i < section.Tags.Count; i++)
 			{
@@ -597,11 +593,9 @@ namespace MetTune.Insert
 						tagFound = true;
 					}
 
-					text = tag.Value;
 					// HexNumber takes no "0x" prefix, so "1F" gives 31. "FFFFFFFF" parses as -1
 					// and is rejected by the range check in ReadHexTag_Throw.
-					success = Int32.TryParse(text, NumberStyles.HexNumber, null, out result);
-					if (!success)
+					if (!Int32.TryParse(tag.Value, NumberStyles.HexNumber, null, out result))
 					{
 						return ReadTagError.InvalidValue;
 					}
@@ -695,7 +689,7 @@ namespace MetTune.Insert
 			{
 				throw new Exception("Crazy shit going on.");
 			}
-			return (ushort)(int)result;
+			return (ushort)result.Value;
 		}
 
 		private byte ReadHexTag_2(FileSection section, string tagName)
@@ -705,7 +699,7 @@ namespace MetTune.Insert
 			{
 				throw new Exception("Crazy shit going on.");
 			}
-			return (byte)(int)result;
+			return (byte)result.Value;
 		}
 
 		private ushort? TryReadHexTag_4(FileSection section, string tagName)
